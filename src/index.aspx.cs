@@ -10,6 +10,10 @@ public partial class index : System.Web.UI.Page
     private DrabeTra.DrabeTra_CMS cms = new DrabeTra.DrabeTra_CMS();
     protected void Page_Load(object sender, EventArgs e)
     {
+        if (IsPostBack)
+        {
+            return;
+        }
         if (getsysedition1() ==1)
         {          
 
