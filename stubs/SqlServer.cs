@@ -50,10 +50,12 @@ class SqlServer
                 BinaryWriter w = new BinaryWriter(answer);
                 if (header[0] == 0x12)
                 {
+                    // PRELOGIN: no encryption
                     w.Write(new byte[] { 0, 0, 11, 0, 6, 1, 0, 17, 0, 1, 0xFF, 0, 0, 0, 0, 0, 0, 2 });
                 }
                 else if (header[0] == 0x10)
                 {
+                    // LOGINACK: TDS 7.4, "SQLS"
                     w.Write(new byte[] { 0xAD, 18, 0, 1, 0x74, 0, 0, 4, 4, 0x53, 0, 0x51, 0, 0x4C, 0, 0x53, 0, 0, 0, 0, 0 });
                     Done(w, 0, 0);
                 }
