@@ -33,6 +33,7 @@ public partial class index : System.Web.UI.Page
 
             sqlstr = "update yx_webinfo set yx_edition='DorvaVoV3.0'";
             cxsql.Executesql(sqlstr);
+            cxsql.Close();
         }
         else
         {
@@ -52,6 +53,8 @@ public partial class index : System.Web.UI.Page
         {           
              k = 1;
         }
+        dr.Close();
+        cxsql.Close();
         return k;
     }
 

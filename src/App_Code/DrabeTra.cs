@@ -39,8 +39,7 @@ namespace DrabeTra
 
         public int YX_Execint(string sql)
         {
-            object value = Command(sql).ExecuteScalar();
-            return value == null ? 0 : Convert.ToInt32(value);
+            return Convert.ToInt32(Command(sql).ExecuteScalar());
         }
 
         public void Executesql(string sql)
