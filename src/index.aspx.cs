@@ -89,8 +89,6 @@ public partial class index : System.Web.UI.Page
 
     protected bool updatetable()
     {
-        YX_sql cxsql = new YX_sql();
-
         StringBuilder s = new StringBuilder();
         try
         {
@@ -117,8 +115,6 @@ public partial class index : System.Web.UI.Page
 
     private  bool UpdateTemplet()
     {
-        YX_sql cxsql = new YX_sql();
-
         StringBuilder s = new StringBuilder();
         try
         {
