@@ -100,8 +100,8 @@ public partial class index : System.Web.UI.Page
             using (SqlConnection conn = new SqlConnection(System.Configuration.ConfigurationSettings.AppSettings["YXPath"]))
             {
                 conn.Open();
-                SqlCommand semd = new SqlCommand(string.Format(s.ToString(), GetAppPath(System.Web.HttpContext.Current)), conn);
-                semd.ExecuteNonQuery();
+                SqlCommand cmd = new SqlCommand(string.Format(s.ToString(), GetAppPath(System.Web.HttpContext.Current)), conn);
+                cmd.ExecuteNonQuery();
                 conn.Close();
                 return true;
             }
@@ -126,8 +126,8 @@ public partial class index : System.Web.UI.Page
             using (SqlConnection conn = new SqlConnection(System.Configuration.ConfigurationSettings.AppSettings["YXPath"]))
             {
                 conn.Open();
-                SqlCommand semd = new SqlCommand(s.ToString(), conn);
-                semd.ExecuteNonQuery();
+                SqlCommand cmd = new SqlCommand(s.ToString(), conn);
+                cmd.ExecuteNonQuery();
                 conn.Close();
                 return true;
             }
